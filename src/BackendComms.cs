@@ -9,7 +9,6 @@ using Android.Content;
 using Android.Net;
 using Android.Media;
 using Android.Util;
-using Android.Provider;
 using Android.Widget;
 using Android.Graphics;
 

@@ -4,19 +4,12 @@ using Android.Content;
 using Android.OS;
 using Android.Widget;
 using Android.Views;
-using Android.Locations;
 using Newtonsoft.Json;
-using Android.Support.V7.Widget;
 using Android.Text;
-using Android.Text.Method;
-using Android.Text.Style;
 using Android.Graphics;
-using static Android.Support.V7.Widget.SearchView;
 using Android.Media;
-using Android.Net.Wifi;
 using System.Text;
 using Android.Bluetooth;
-using Android.Content.Res;
 
 namespace BTLoader
 {

@@ -3,22 +3,15 @@ using Android.Bluetooth;
 
 using Android.App;
 using Android.Content;
-using Android.Locations;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
 using Android.Text;
 using Newtonsoft.Json;
-using Android.InputMethodServices;
 using Android.Media;
 using System.Net.NetworkInformation;
-using static Android.Support.V7.Widget.SearchView;
-using Android.Content.Res;
-using Android.Support.V4.Widget;
 using Android;
-using static Android.Support.V4.Widget.DrawerLayout;
 using System.Timers;
-using Android.Telephony;
 using Android.Graphics;
 
 namespace BTLoader

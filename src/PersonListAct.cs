@@ -2,23 +2,16 @@ using System;
 
 using Android.App;
 using Android.Content;
-using Android.Locations;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using Android.Content.Res;
 
 using Android.Text;
 using Newtonsoft.Json;
-using Android.InputMethodServices;
 using Android.Media;
 using System.Net.NetworkInformation;
-using static Android.Support.V7.Widget.SearchView;
-using Android.Support.V4.Widget;
 using Android;
-using static Android.Support.V4.Widget.DrawerLayout;
 using System.Timers;
-using Android.Telephony;
 using Android.Graphics;
 
 namespace BTLoader

@@ -1,16 +1,13 @@
 using Android.App;
 using Android.Content;
-using Android.Content.PM;
 using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Android.Hardware;
 using Android.Util;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
-using Android.Views.InputMethods;
 using Android.Net;
 using Android.Media;
 using Newtonsoft.Json;

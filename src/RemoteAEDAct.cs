@@ -2,11 +2,9 @@ using System;
 
 using Android.App;
 using Android.Content;
-using Android.Views.InputMethods;
 using Android.Widget;
 using Android.Views;
 using Android.OS;
-using Android.Content.PM;
 using Newtonsoft.Json;
 
 namespace BTLoader
