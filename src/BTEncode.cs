@@ -39,7 +39,7 @@ namespace BTLoader
 
         static byte batStatus;
 
-        Button buttonBT = null;
+        public Button buttonBT = null;
         private const int ADD_REMOTE = 1;
         private const int EDIT_REMOTE = 2;
 

@@ -28,6 +28,14 @@ namespace BTLoader
             Button buttonLogin = FindViewById<Button>(Resource.Id.buttonLogin);
             Globals.btStatusPic = FindViewById<ImageView>(Resource.Id.btStatusPic);
             Globals.resText = FindViewById<TextView>(Resource.Id.resText);
+            // The BT Loader is chosen on this screen: the stage in which BTEncode shows its device
+            // list and its connect button.
+            Globals.busyWith = Globals.Stage.RemoteView;
+            Globals.bTEncode.buttonBT = FindViewById<Button>(Resource.Id.buttonBT);
+            Globals.bTEncode.buttonBT.Click += delegate
+            {
+                Globals.bTEncode.enabeBluetooth();
+            };
             Globals.bTEncode.enabeBluetooth();
 
             Globals.btDeviceList = FindViewById<ListView>(Resource.Id.btDeviceList);

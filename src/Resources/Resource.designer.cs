@@ -112,70 +112,73 @@ namespace BTLoader
 			public const int btStatusPic2 = 2131034119;
 			
 			// aapt resource value: 0x7F050008
-			public const int buttonLogin = 2131034120;
+			public const int buttonBT = 2131034120;
 			
 			// aapt resource value: 0x7F050009
-			public const int chkRemeberMe = 2131034121;
+			public const int buttonLogin = 2131034121;
 			
 			// aapt resource value: 0x7F05000A
-			public const int complexListView = 2131034122;
+			public const int chkRemeberMe = 2131034122;
 			
 			// aapt resource value: 0x7F05000B
-			public const int edtPassword = 2131034123;
+			public const int complexListView = 2131034123;
 			
 			// aapt resource value: 0x7F05000C
-			public const int edtRemoteNo = 2131034124;
+			public const int edtPassword = 2131034124;
 			
 			// aapt resource value: 0x7F05000D
-			public const int edtRemoteSerial = 2131034125;
+			public const int edtRemoteNo = 2131034125;
 			
 			// aapt resource value: 0x7F05000E
-			public const int edtUsername = 2131034126;
+			public const int edtRemoteSerial = 2131034126;
 			
 			// aapt resource value: 0x7F05000F
-			public const int errMessage = 2131034127;
+			public const int edtUsername = 2131034127;
 			
 			// aapt resource value: 0x7F050010
-			public const int exitApp = 2131034128;
+			public const int errMessage = 2131034128;
 			
 			// aapt resource value: 0x7F050011
-			public const int item_Name = 2131034129;
+			public const int exitApp = 2131034129;
 			
 			// aapt resource value: 0x7F050012
-			public const int item_Phone = 2131034130;
+			public const int item_Name = 2131034130;
 			
 			// aapt resource value: 0x7F050013
-			public const int menu_about = 2131034131;
+			public const int item_Phone = 2131034131;
 			
 			// aapt resource value: 0x7F050014
-			public const int menu_back = 2131034132;
+			public const int menu_about = 2131034132;
 			
 			// aapt resource value: 0x7F050015
-			public const int personslistView = 2131034133;
+			public const int menu_back = 2131034133;
 			
 			// aapt resource value: 0x7F050016
-			public const int remoteAddBtn = 2131034134;
+			public const int personslistView = 2131034134;
 			
 			// aapt resource value: 0x7F050017
-			public const int remoteListView = 2131034135;
+			public const int remoteAddBtn = 2131034135;
 			
 			// aapt resource value: 0x7F050018
-			public const int resText = 2131034136;
+			public const int remoteListView = 2131034136;
 			
 			// aapt resource value: 0x7F050019
-			public const int resText2 = 2131034137;
+			public const int resText = 2131034137;
 			
 			// aapt resource value: 0x7F05001A
-			public const int resultTxt2 = 2131034138;
+			public const int resText2 = 2131034138;
 			
 			// aapt resource value: 0x7F05001B
-			public const int searchText = 2131034139;
+			public const int resultTxt2 = 2131034139;
 			
 			// aapt resource value: 0x7F05001C
-			public const int selectOrgBtn = 2131034140;
+			public const int searchText = 2131034140;
 			
 			// aapt resource value: 0x7F05001D
-			public const int unitlistView = 2131034141;
+			public const int selectOrgBtn = 2131034141;
+			
+			// aapt resource value: 0x7F05001E
+			public const int unitlistView = 2131034142;
 			
 			private Id()
 			{
