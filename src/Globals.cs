@@ -43,7 +43,7 @@ namespace BTLoader
 
         public static string errorMsg = "";
 
-        public static string serverUrl = "https://portal.example/btloader";
+        public static string serverUrl = System.Environment.GetEnvironmentVariable("BTLOADER_SERVER_URL") ?? "https://portal.example/btloader";
 
         public Globals()
         {

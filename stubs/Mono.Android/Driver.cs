@@ -214,8 +214,12 @@ namespace Android.App
         internal static int Id(string kind, string name) =>
             (int)(Fields(kind).FirstOrDefault(f => f.Name == name) ?? throw new ArgumentException("No " + kind + " " + name + ".")).GetValue(null);
 
-        // "@+id/name" or "@id/name"
-        internal static int IdOf(string reference) => Id("Id", reference.Substring(reference.IndexOf('/') + 1));
+        // "@+id/name", "@id/name" or "@drawable/name"
+        internal static int IdOf(string reference)
+        {
+            string[] parts = reference.TrimStart('@', '+').Split('/');
+            return Id(char.ToUpper(parts[0][0]) + parts[0].Substring(1), parts[1]);
+        }
 
         internal static string Name(string kind, int id) => Fields(kind).First(f => (int)f.GetValue(null) == id).Name;
 

@@ -75,6 +75,8 @@ namespace Android.Views
                 view.Id = Res.IdOf(id);
             if (view is TextView text)
                 text.Text = Attribute(element, "text") ?? "";
+            if (view is ImageView image && Attribute(element, "src") != null)
+                image.SetImageResource(Res.IdOf(Attribute(element, "src")));
             if (Attribute(element, "visibility") == "gone")
                 view.Visibility = ViewStates.Gone;
             if (view is ViewGroup group)
