@@ -297,7 +297,7 @@ namespace BTLoader
                                     batStatus = (byte)(rxBuffer[i] & 0x10);
                                     break;
                                 case PacketState.EIF2:
-                                    snpart = ((byte)(rxBuffer[i] & 0xf)).ToString();
+                                    snpart = ((byte)(rxBuffer[i] & 0xf)).ToString("X");
                                     state++;
                                     chk ^= rxBuffer[i];
                                     break;

@@ -37,6 +37,8 @@ namespace BTLoader
             remoteListView.Adapter = adapter;
             // Remotes are not accepted until an entry in the list has been picked.
             Globals.canAcceptRemotes = false;
+            // A remote read is checked against this person's remotes.
+            Globals.encodeList = "PERSON";
 
 			Globals.btStatusPic2.Click += (object sender, EventArgs e) =>
             {
@@ -58,9 +60,9 @@ namespace BTLoader
                 {
                     Globals.canAcceptRemotes = true;
                     // With "12 - ABC", LastIndexOf gives 3, so the number is "12" (the space
-                    // before the dash is dropped) and the serial is " ABC", with a leading space.
+                    // before the dash is dropped) and the serial is "ABC", after the "- ".
                     edtRemoteNo.Text = remote.Substring(0, remote.LastIndexOf("-") - 1);
-                    Globals.edtRemoteSerial.Text = remote.Substring(remote.LastIndexOf("-") + 1);
+                    Globals.edtRemoteSerial.Text = remote.Substring(remote.LastIndexOf("-") + 2);
                 }
             };
 
@@ -125,12 +127,12 @@ namespace BTLoader
 		public override bool OnOptionsItemSelected(IMenuItem item)
 		{
 			int id = item.ItemId;
-			if (id == Resource.Id.aboutApp)
+			if (id == Resource.Id.action_about)
 			{
 				StartActivity(new Intent(this, typeof(PopAbout)));
 				return true;
 			}
-			if (id == Resource.Id.exitApp)
+			if (id == Resource.Id.action_close)
 			{
 				// Closes this activity and every activity below it in the same task.
 				FinishAffinity();

@@ -40,6 +40,7 @@ namespace BTLoader
             refreshRemotes();
 
             Globals.canAcceptRemotes = false;
+            Globals.encodeList = "ORG";
 
             Globals.btStatusPic2.Click += (sender, e) =>
             {
@@ -60,7 +61,7 @@ namespace BTLoader
                 {
                     Globals.canAcceptRemotes = true;
                     edtRemoteNo.Text = s.Substring(0, s.LastIndexOf('-') - 1);
-                    Globals.edtRemoteSerial.Text = s.Substring(s.LastIndexOf('-') + 1);
+                    Globals.edtRemoteSerial.Text = s.Substring(s.LastIndexOf('-') + 2);
                 }
             };
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Android.App;
 using Android.Content;
@@ -33,6 +34,15 @@ namespace BTLoader
             ArrayAdapter<string> adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, units);
 
             unitListView.SetAdapter(adapter);
+
+            // The organisation's stock remotes, collected anew on each visit
+            Button btnOrgRemotes = FindViewById<Button>(Resource.Id.btnOrgRemotes);
+            btnOrgRemotes.Click += (sender, e) =>
+            {
+                Globals.orgRemotes = new List<BTLoaderOrgRemote>();
+                Intent storeIntent = new Intent(this, typeof(RemoteStoreAEDAct));
+                StartActivity(storeIntent);
+            };
 
             // Add our click handler for the list
             unitListView.ItemClick += (sender, e) =>

@@ -88,19 +88,19 @@ namespace BTLoader
 		{
 			
 			// aapt resource value: 0x7F050000
-			public const int aboutApp = 2131034112;
+			public const int action_about = 2131034112;
 			
 			// aapt resource value: 0x7F050001
-			public const int action_about = 2131034113;
+			public const int action_close = 2131034113;
 			
 			// aapt resource value: 0x7F050002
-			public const int action_close = 2131034114;
+			public const int btDeviceList = 2131034114;
 			
 			// aapt resource value: 0x7F050003
-			public const int btDeviceList = 2131034115;
+			public const int btnAddOrg = 2131034115;
 			
 			// aapt resource value: 0x7F050004
-			public const int btnAddOrg = 2131034116;
+			public const int btnOrgRemotes = 2131034116;
 			
 			// aapt resource value: 0x7F050005
 			public const int btnSaveRemote = 2131034117;
@@ -139,46 +139,43 @@ namespace BTLoader
 			public const int errMessage = 2131034128;
 			
 			// aapt resource value: 0x7F050011
-			public const int exitApp = 2131034129;
+			public const int item_Name = 2131034129;
 			
 			// aapt resource value: 0x7F050012
-			public const int item_Name = 2131034130;
+			public const int item_Phone = 2131034130;
 			
 			// aapt resource value: 0x7F050013
-			public const int item_Phone = 2131034131;
+			public const int menu_about = 2131034131;
 			
 			// aapt resource value: 0x7F050014
-			public const int menu_about = 2131034132;
+			public const int menu_back = 2131034132;
 			
 			// aapt resource value: 0x7F050015
-			public const int menu_back = 2131034133;
+			public const int personslistView = 2131034133;
 			
 			// aapt resource value: 0x7F050016
-			public const int personslistView = 2131034134;
+			public const int remoteAddBtn = 2131034134;
 			
 			// aapt resource value: 0x7F050017
-			public const int remoteAddBtn = 2131034135;
+			public const int remoteListView = 2131034135;
 			
 			// aapt resource value: 0x7F050018
-			public const int remoteListView = 2131034136;
+			public const int resText = 2131034136;
 			
 			// aapt resource value: 0x7F050019
-			public const int resText = 2131034137;
+			public const int resText2 = 2131034137;
 			
 			// aapt resource value: 0x7F05001A
-			public const int resText2 = 2131034138;
+			public const int resultTxt2 = 2131034138;
 			
 			// aapt resource value: 0x7F05001B
-			public const int resultTxt2 = 2131034139;
+			public const int searchText = 2131034139;
 			
 			// aapt resource value: 0x7F05001C
-			public const int searchText = 2131034140;
+			public const int selectOrgBtn = 2131034140;
 			
 			// aapt resource value: 0x7F05001D
-			public const int selectOrgBtn = 2131034141;
-			
-			// aapt resource value: 0x7F05001E
-			public const int unitlistView = 2131034142;
+			public const int unitlistView = 2131034141;
 			
 			private Id()
 			{

@@ -137,8 +137,12 @@ namespace Android.App
 
         public static void HoldRemote(long serial, bool lowBattery = false) => Send(BluetoothDevice.Packet(serial, lowBattery));
 
-        public static void Send(byte[] bytes) =>
+        // Returns when the app has done what the bytes make it do on the UI thread.
+        public static void Send(byte[] bytes)
+        {
             (BluetoothAdapter.DefaultAdapter?.Connected ?? throw new InvalidOperationException("No BT Loader is connected.")).Send(bytes);
+            Run(() => { });
+        }
 
         public static byte[] Packet(long serial, bool lowBattery = false) => BluetoothDevice.Packet(serial, lowBattery);
 

@@ -26,7 +26,7 @@ namespace BTLoader.Tests
             {
                 [typeof(MainActivity)] = new[] { Resource.Id.edtUsername, Resource.Id.edtPassword, Resource.Id.buttonLogin, Resource.Id.btStatusPic, Resource.Id.resText, Resource.Id.btDeviceList, Resource.Id.chkRemeberMe },
                 [typeof(OrganisationListAct)] = new[] { Resource.Id.searchText, Resource.Id.complexListView },
-                [typeof(UnitListAct)] = new[] { Resource.Id.unitlistView },
+                [typeof(UnitListAct)] = new[] { Resource.Id.unitlistView, Resource.Id.btnOrgRemotes },
                 [typeof(PersonListAct)] = new[] { Resource.Id.personslistView },
                 [typeof(RemoteAEDAct)] = new[] { Resource.Id.btnAddOrg, Resource.Id.btnSaveRemote, Resource.Id.edtRemoteSerial, Resource.Id.edtRemoteNo, Resource.Id.remoteListView, Resource.Id.btStatusPic2, Resource.Id.resultTxt2 },
                 [typeof(RemoteStoreAEDAct)] = new[] { Resource.Id.selectOrgBtn, Resource.Id.remoteAddBtn, Resource.Id.edtRemoteSerial, Resource.Id.edtRemoteNo, Resource.Id.remoteListView, Resource.Id.btStatusPic2, Resource.Id.resText2 },
