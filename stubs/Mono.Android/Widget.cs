@@ -94,18 +94,14 @@ namespace Android.Widget
     {
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemClickEventArgs(View view, int position)
             {
-                Parent = parent;
                 View = view;
                 Position = position;
-                Id = id;
             }
 
-            public AdapterView Parent { get; }
             public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 
@@ -118,7 +114,7 @@ namespace Android.Widget
         public void SetAdapter(IListAdapter adapter) => Adapter = adapter;
 
         internal void PerformItemClick(int position) =>
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, Adapter.GetView(position, null, this), position, Adapter.GetItemId(position)));
+            ItemClick?.Invoke(this, new ItemClickEventArgs(Adapter.GetView(position, null, this), position));
     }
 
     public enum ToastLength
