@@ -1,5 +1,5 @@
 // Plain stand-in for Xamarin.Android's platform (Mono.Android): Android.Content. Shared preferences
-// are kept in a JSON file a name, in the folder that ANDROID_DATA_DIR names.
+// are kept in one JSON file per name, in the folder that ANDROID_DATA_DIR names.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -135,7 +135,7 @@ namespace Android.App
 
         public static void Back() => Run(() => Stack.RemoveAt(Stack.Count - 1));
 
-        public static void HoldRemote(long serial, bool lowBattery = false) => Send(BluetoothDevice.Packet(serial, lowBattery));
+        public static void HoldRemote(long serial, bool lowBattery = false) => Send(Packet(serial, lowBattery));
 
         // Returns when the app has done what the bytes make it do on the UI thread.
         public static void Send(byte[] bytes)
