@@ -118,7 +118,7 @@ namespace BTLoader
 
         public void DoBTCheck()
         {
-            bltDeviceList = btAdapter.BondedDevices.Where(bd => bd.Name.Contains("btloader")).ToList();
+            bltDeviceList = btAdapter.BondedDevices.Where(bd => bd.Name != null && bd.Name.Contains("btloader")).ToList();
             if (bltDeviceList.Count == 1)
             {
                 RunOnUiThread(() =>
@@ -158,6 +158,7 @@ namespace BTLoader
                 }
                 catch (Exception)
                 {
+                    _btSocket?.Close();
                     RunOnUiThread(() =>
                     {
                         refreshBtStatus("Unable to connect to " + btDevice.Name, Resource.Drawable.bt_error, true);
@@ -245,6 +246,9 @@ namespace BTLoader
                         int len = cnt;
                         int result = await ReadFromSocket(_btSocket, rxBuffer, cnt, rxBuffer.Length - cnt);
                         cnt = len + result;
+                        // Nothing read: the link is gone (a failed read gives 0 too), so stop and close.
+                        if (result == 0)
+                            break;
                     }
                     catch
                     {
@@ -431,6 +435,8 @@ namespace BTLoader
 
                     }
                 }
+                // The next connect starts a new reader.
+                uploader = null;
             }
 
         }
@@ -456,38 +462,49 @@ namespace BTLoader
 
                 Java.Util.UUID MY_UUID =
                         Java.Util.UUID.FromString("00001101-0000-1000-8000-00805f9b34fb");
-                try
+                // The connect blocks until the link is up or fails, so it runs off the UI thread.
+                Task.Run(() =>
                 {
-                    _btSocket = btDevice.CreateRfcommSocketToServiceRecord(MY_UUID);
-                    if (!_btSocket.IsConnected)
-                        _btSocket.Connect();
-
-                    if (_btSocket.IsConnected)
+                    try
                     {
-                        refreshBtStatus(btDevice.Name + " connected", Resource.Drawable.bluetooth_logo, true);
-                        buttonBT.Visibility = Android.Views.ViewStates.Gone;
-                        bluetoothPaired = true;
-                        if (uploader == null)
+                        _btSocket = btDevice.CreateRfcommSocketToServiceRecord(MY_UUID);
+                        if (!_btSocket.IsConnected)
+                            _btSocket.Connect();
+
+                        if (_btSocket.IsConnected)
                         {
-                            uploader = new Thread(PortRxer);
-                            uploader.IsBackground = true;
-                            uploader.Start();
+                            RunOnUiThread(() =>
+                            {
+                                refreshBtStatus(btDevice.Name + " connected", Resource.Drawable.bluetooth_logo, true);
+                                buttonBT.Visibility = Android.Views.ViewStates.Gone;
+                            });
+                            bluetoothPaired = true;
+                            if (uploader == null)
+                            {
+                                uploader = new Thread(PortRxer);
+                                uploader.IsBackground = true;
+                                uploader.Start();
+                            }
                         }
                     }
-                }
-                catch (Exception)
-                {
-                    refreshBtStatus("Unable to connect to " + btDevice.Name, Resource.Drawable.bt_error, true);
-                    if (Globals.busyWith == Globals.Stage.RemoteView)
+                    catch (Exception)
                     {
-                        Globals.btDeviceList.Visibility = Android.Views.ViewStates.Visible;
-                    }
-                    else
-                    {
-                        Globals.btDeviceList.Visibility = Android.Views.ViewStates.Gone;
-                    }
+                        _btSocket?.Close();
+                        RunOnUiThread(() =>
+                        {
+                            refreshBtStatus("Unable to connect to " + btDevice.Name, Resource.Drawable.bt_error, true);
+                            if (Globals.busyWith == Globals.Stage.RemoteView)
+                            {
+                                Globals.btDeviceList.Visibility = Android.Views.ViewStates.Visible;
+                            }
+                            else
+                            {
+                                Globals.btDeviceList.Visibility = Android.Views.ViewStates.Gone;
+                            }
+                        });
 
-                }
+                    }
+                });
             }
 
             return;

@@ -37,9 +37,13 @@ namespace BTLoader
                 view = context.LayoutInflater.Inflate(Resource.Layout.layout_menu_item, null);
             if (!string.IsNullOrEmpty(item.deviceName))
                 view.FindViewById<TextView>(Resource.Id.item_Name).Text = item.deviceName;
+            else
+                view.FindViewById<TextView>(Resource.Id.item_Name).Text = "";
 
             if (!string.IsNullOrEmpty(item.deviceID))
                 view.FindViewById<TextView>(Resource.Id.item_Phone).Text = item.deviceID;
+            else
+                view.FindViewById<TextView>(Resource.Id.item_Phone).Text = "";
 
             if (position % 2 == 0)
             {

@@ -18,7 +18,7 @@ namespace BTLoader
     {
         public static bool postError = false;
 
-        public static string defaultUrl = "http://api.vendor.example";
+        public static string defaultUrl = "https://api.vendor.example";
 
         public static bool HaveNetworkConnection(Context context)
         {
@@ -33,7 +33,7 @@ namespace BTLoader
                 if (ni.TypeName.Equals("WIFI"))
                     if (ni.IsConnected)
                         haveConnectedWifi = true;
-                if (ni.TypeName.Equals("mobile"))
+                if (ni.TypeName.Equals("MOBILE"))
                     if (ni.IsConnected)
                         haveConnectedMobile = true;
                 }
@@ -100,6 +100,7 @@ namespace BTLoader
                 {
                     StreamReader reader = new StreamReader(datastream);
                     responseFromServer = reader.ReadToEnd();
+                    reader.Close();
 
                     return responseFromServer;
                 }
@@ -163,6 +164,7 @@ namespace BTLoader
                     StreamReader reader = new StreamReader(datastream);
                     responseFromServer = "";
                     responseFromServer = reader.ReadToEnd();
+                    reader.Close();
 
                     return responseFromServer;
 
@@ -225,6 +227,7 @@ namespace BTLoader
                     StreamReader reader = new StreamReader(datastream);
                     responseFromServer = "";
                     responseFromServer = reader.ReadToEnd();
+                    reader.Close();
 
                     return responseFromServer;
                 }
@@ -275,7 +278,7 @@ namespace BTLoader
                 string data = dat;
                 if (data.Length == 0)
                     data = " ";
-                byte[] byteArray = Encoding.ASCII.GetBytes(data);
+                byte[] byteArray = Encoding.UTF8.GetBytes(data);
 
                 // Set the ContentType property of the WebRequest.  
                 request.ContentLength = byteArray.Length;
@@ -350,7 +353,7 @@ namespace BTLoader
                 string data = dat;
                 if (data.Length == 0)
                     data = " ";
-                byte[] byteArray = Encoding.ASCII.GetBytes(data);
+                byte[] byteArray = Encoding.UTF8.GetBytes(data);
 
                 // Set the ContentType property of the WebRequest.  
                 request.ContentLength = byteArray.Length;
@@ -411,6 +414,7 @@ namespace BTLoader
         public static void PlayAlertTone(Context context, int resid)
         {
             MediaPlayer mp = MediaPlayer.Create(context, resid);
+            mp.Completion += (sender, e) => mp.Release();
             mp.Start();
         }
     }

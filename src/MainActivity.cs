@@ -90,7 +90,7 @@ namespace BTLoader
                 return false;
             }
 
-            string responseText = BackendComms.DoGet(Globals.serverUrl + "?logon_new-" + Globals.username + "|" + Globals.password, "");
+            string responseText = BackendComms.DoGet(Globals.serverUrl + "?logon_new-" + Uri.EscapeDataString(Globals.username) + "|" + Uri.EscapeDataString(Globals.password), "");
 
             if (!BackendComms.postError)
             {

@@ -44,7 +44,21 @@ namespace BTLoader
                     {
                         Globals.selectedBtOrg = Globals.bTLoaderData.Orgs[i];
                         string responseText = BackendComms.DoGet(Globals.serverUrl + "?funitlst-" + Globals.bTLoaderData.Orgs[i].OrgId.ToString(), "");
-                        BTLoaderOrganisation org = JsonConvert.DeserializeObject<BTLoaderOrganisation>(responseText);
+                        BTLoaderOrganisation org = null;
+                        try
+                        {
+                            org = JsonConvert.DeserializeObject<BTLoaderOrganisation>(responseText);
+                        }
+                        catch
+                        {
+                        }
+                        if (BackendComms.postError || org == null)
+                        {
+                            Globals.errorMsg = "Error on Unit List Service.";
+                            Intent errorIntent = new Intent(this, typeof(PopError));
+                            StartActivity(errorIntent);
+                            return;
+                        }
                         Globals.bTLoaderData.Orgs[i].Units = org.Units;
                         break;
                     }

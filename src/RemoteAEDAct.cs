@@ -76,8 +76,13 @@ namespace BTLoader
             {
                 // The person id, serial and remote number are joined with "|" after "premote-". A
                 // "|" inside a typed value would shift the fields.
-                String ret = BackendComms.DoGet(Globals.serverUrl + "?premote-" + Globals.selectedBtPerson.PersonId + "|" + Globals.edtRemoteSerial.Text + "|" + edtRemoteNo.Text, "");
-                if (ret.StartsWith("ERROR"))
+                String ret = BackendComms.DoGet(Globals.serverUrl + "?premote-" + Globals.selectedBtPerson.PersonId + "|" + Uri.EscapeDataString(Globals.edtRemoteSerial.Text) + "|" + Uri.EscapeDataString(edtRemoteNo.Text), "");
+                if (BackendComms.postError)
+                {
+                    // The request failed: ret holds the reason.
+                    Toast.MakeText(Globals.mainContext, ret, ToastLength.Short).Show();
+                }
+                else if (ret.StartsWith("ERROR"))
                 {
                     // Substring(6) drops "ERROR" and the one character after it. A reply shorter
                     // than six characters would throw here.

@@ -75,9 +75,13 @@ namespace BTLoader
             remoteAddBtn.Click += (object sender, EventArgs e) =>
             {
                 string ret = BackendComms.DoGet(Globals.serverUrl + "?sremote-" + Globals.selectedBtOrg.OrgId
-                                  + "|" + Globals.edtRemoteSerial.Text +
-                                  "|" + edtRemoteNo.Text, "");
+                                  + "|" + Uri.EscapeDataString(Globals.edtRemoteSerial.Text) +
+                                  "|" + Uri.EscapeDataString(edtRemoteNo.Text), "");
 
+                if (BackendComms.postError) {
+                    Toast.MakeText(Globals.mainContext, ret, ToastLength.Short).Show();
+                    return;
+                }
                 if (ret.StartsWith("ERROR")) {
                     Toast.MakeText(Globals.mainContext, ret.Substring(6), ToastLength.Short).Show();
                     return;
@@ -89,6 +93,8 @@ namespace BTLoader
                 mr.RemoteId = edtRemoteNo.Text;
                 mr.RemoteSerial = Globals.edtRemoteSerial.Text;
 
+                // The portal changes the serial of a number it holds already: that entry is replaced.
+                Globals.orgRemotes.RemoveAll(r => r.RemoteId == mr.RemoteId);
                 Globals.orgRemotes.Add(mr);
                 refreshRemotes();
 

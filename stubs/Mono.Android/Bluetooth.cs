@@ -1,7 +1,8 @@
 // Plain stand-in for Xamarin.Android's platform (Mono.Android): Android.Bluetooth. The paired devices
 // are simulated BT Loaders, set by environment variables: BT_PAIRED (names, comma-separated),
 // BT_OUT_OF_RANGE (names whose Connect fails) and BT_ADAPTER=off (the adapter starts off).
-// A connected loader sends the packet of a remote held to it (Driver.HoldRemote) over its socket.
+// A connect takes a moment. A connected loader sends the packet of a remote held to it (Driver.HoldRemote)
+// over its socket, until its link drops (Driver.DropLink).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -83,6 +84,7 @@ namespace Android.Bluetooth
 
         public void Connect()
         {
+            Thread.Sleep(300);
             if (BluetoothAdapter.Setting("BT_OUT_OF_RANGE").Contains(device.Name))
                 throw new IOException("read failed, socket might closed or timeout, read ret: -1");
             stream = new LoaderStream();
@@ -93,6 +95,8 @@ namespace Android.Bluetooth
         public void Close() => IsConnected = false;
 
         internal void Send(byte[] bytes) => stream.Send(bytes);
+
+        internal void Drop() => stream.Drop();
     }
 
     // Blocks a reader until the loader sends; Send returns once the reader has taken the bytes and
@@ -103,6 +107,9 @@ namespace Android.Bluetooth
         byte[] current = new byte[0];
         int position, sends, takes;
         volatile bool waiting;
+
+        // The link is gone: a read waiting or to come fails, as Android's does.
+        internal void Drop() => sent.CompleteAdding();
 
         internal void Send(byte[] bytes)
         {
@@ -116,7 +123,9 @@ namespace Android.Bluetooth
             if (position == current.Length)
             {
                 waiting = true;
-                current = sent.Take();
+                if (!sent.TryTake(out byte[] next, Timeout.Infinite))
+                    throw new IOException("bt socket closed, read return: -1");
+                current = next;
                 waiting = false;
                 Interlocked.Increment(ref takes);
                 position = 0;

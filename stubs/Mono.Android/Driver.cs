@@ -1,6 +1,7 @@
 // Plain stand-in for what Android itself does around an app, for the tests and the console launcher:
 // one UI thread that runs posted actions in turn, a back stack of activities, taps, typing, list
-// picks, menus, the back key, toasts, a remote held to the connected BT Loader, and the screen as text.
+// picks, menus, the back key, toasts, a remote held to the connected BT Loader or its link dropped, and
+// the screen as text.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -136,6 +137,8 @@ namespace Android.App
         public static void Back() => Run(() => Stack.RemoveAt(Stack.Count - 1));
 
         public static void HoldRemote(long serial, bool lowBattery = false) => Send(Packet(serial, lowBattery));
+
+        public static void DropLink() => BluetoothAdapter.DefaultAdapter.Connected.Drop();
 
         // Returns when the app has done what the bytes make it do on the UI thread.
         public static void Send(byte[] bytes)

@@ -70,7 +70,12 @@ namespace Android.Media
     {
         public static MediaPlayer Create(Context context, int resid) => new MediaPlayer();
 
-        public void Start()
+        public event EventHandler Completion;
+
+        // Nothing to play: done at once.
+        public void Start() => Completion?.Invoke(this, EventArgs.Empty);
+
+        public void Release()
         {
         }
     }

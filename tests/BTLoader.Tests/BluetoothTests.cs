@@ -23,7 +23,8 @@ namespace BTLoader.Tests
 
             Driver.Pick(Resource.Id.btDeviceList, 1);
 
-            Assert.Equal("btloader-02 connected", Driver.Run(() => Globals.resText.Text));
+            Assert.Equal("btloader-02 found. Connecting...", App.Text(Resource.Id.resText));
+            App.WaitForStatus("btloader-02 connected");
             Assert.Equal(ViewStates.Gone, Driver.Run(() => Globals.btDeviceList.Visibility));
             Assert.Equal(ViewStates.Gone, Driver.Run(() => Globals.bTEncode.buttonBT.Visibility));
         }

@@ -17,6 +17,11 @@ namespace BTLoader.Tests
             Assert.IsType<UnitListAct>(App.Current);
             Assert.Equal(101, Globals.selectedBtOrg.OrgId);
             Assert.Contains("  0. Unit 1 - 1001\n  1. Unit 2 - 1002\n", Driver.Screen());
+
+            Driver.Back();
+            App.StopPortal();
+            Driver.Pick(Resource.Id.complexListView, 0);
+            Assert.Equal("Error on Unit List Service.", App.Text(Resource.Id.errMessage));
         }
 
         [Fact]

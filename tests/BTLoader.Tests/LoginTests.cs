@@ -22,6 +22,9 @@ namespace BTLoader.Tests
             App.Start();
             Assert.Equal("anna", App.Text(Resource.Id.edtUsername));
             Assert.Equal("gate42", App.Text(Resource.Id.edtPassword));
+
+            App.Login("ben", "gate#7 & 50%");
+            Assert.Equal(3, Globals.bTLoaderData.UserId);
         }
 
         [Fact]

@@ -41,6 +41,10 @@ namespace BTLoader.Tests
             Driver.Tap(Resource.Id.btnSaveRemote);
             Assert.Equal("Id, serial and remote number must be numbers.", Driver.Toasts.Last());
 
+            App.StopPortal();
+            Driver.Tap(Resource.Id.btnSaveRemote);
+            Assert.StartsWith("Exception : ", Driver.Toasts.Last());
+
             Driver.Menu(Resource.Id.action_about);
             Assert.IsType<PopAbout>(App.Current);
             Driver.Back();
@@ -68,6 +72,9 @@ namespace BTLoader.Tests
             Driver.Type(Resource.Id.edtRemoteNo, "6");
             Driver.Tap(Resource.Id.remoteAddBtn);
             Assert.Equal("Serial 4660 is already in use.", Driver.Toasts.Last());
+            Assert.DoesNotContain("6 - 4660", Driver.Screen());
+            App.StopPortal();
+            Driver.Tap(Resource.Id.remoteAddBtn);
             Assert.DoesNotContain("6 - 4660", Driver.Screen());
 
             Driver.Menu(Resource.Id.menu_about);
@@ -101,6 +108,14 @@ namespace BTLoader.Tests
             // a top hex digit above 9: 0xA000001
             Driver.HoldRemote(167772161);
             Assert.Equal("167772161", App.Text(Resource.Id.edtRemoteSerial));
+
+            // the link drops: the reader closes the socket, and a reconnect reads again
+            Driver.DropLink();
+            App.WaitForStatus("Socket Closed");
+            Driver.Tap(Resource.Id.btStatusPic2);
+            App.WaitForStatus("btloader-01 connected");
+            Driver.HoldRemote(8000000);
+            Assert.Equal("8000000", App.Text(Resource.Id.edtRemoteSerial));
         }
     }
 }
