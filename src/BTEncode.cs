@@ -301,7 +301,7 @@ namespace BTLoader
                                     batStatus = (byte)(rxBuffer[i] & 0x10);
                                     break;
                                 case PacketState.EIF2:
-                                    snpart = ((byte)(rxBuffer[i] & 0xf)).ToString("X");
+                                    snpart = (rxBuffer[i] & 0xf).ToString("X");
                                     state++;
                                     chk ^= rxBuffer[i];
                                     break;
@@ -372,7 +372,7 @@ namespace BTLoader
                                                 
                                                 RunOnUiThread(() =>
                                                     {
-                                                        if ((byte)(batStatus & 0x10) == 0x10)
+                                                        if ((batStatus & 0x10) == 0x10)
                                                         {
                                                             Toast.MakeText(Globals.mainContext, "Remote battery low.", ToastLength.Long).Show();
                                                         }
@@ -386,7 +386,7 @@ namespace BTLoader
                                             else
                                             {
                                                 string prompt = iSerno.ToString() + " Already exists.";
-                                                if ((byte)(batStatus & 0x10) == 0x10)
+                                                if ((batStatus & 0x10) == 0x10)
                                                 {
                                                     prompt += " Remote battery low.";
                                                 }
