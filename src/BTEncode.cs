@@ -243,9 +243,8 @@ namespace BTLoader
                 {
                     try
                     {
-                        int len = cnt;
                         int result = await ReadFromSocket(_btSocket, rxBuffer, cnt, rxBuffer.Length - cnt);
-                        cnt = len + result;
+                        cnt += result;
                         // Nothing read: the link is gone (a failed read gives 0 too), so stop and close.
                         if (result == 0)
                             break;
@@ -444,11 +443,7 @@ namespace BTLoader
 
         public void DeviceListItem_Click(Object sender, AdapterView.ItemClickEventArgs e)
         {
-            int pos = e.Position;
-
-            string deviceName = btList[pos].deviceName;
-
-            btDevice = bltDeviceList[pos];
+            btDevice = bltDeviceList[e.Position];
 
             Globals.btDeviceList.Visibility = Android.Views.ViewStates.Gone;
 
@@ -506,8 +501,6 @@ namespace BTLoader
                     }
                 });
             }
-
-            return;
         }
 
     }

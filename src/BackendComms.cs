@@ -162,7 +162,6 @@ namespace BTLoader
                 if (datastream != null)
                 {
                     StreamReader reader = new StreamReader(datastream);
-                    responseFromServer = "";
                     responseFromServer = reader.ReadToEnd();
                     reader.Close();
 
@@ -225,7 +224,6 @@ namespace BTLoader
                 if (datastream != null)
                 {
                     StreamReader reader = new StreamReader(datastream);
-                    responseFromServer = "";
                     responseFromServer = reader.ReadToEnd();
                     reader.Close();
 

@@ -151,7 +151,7 @@ namespace BTLoader
         protected string retrieveset(string name)
         {
             ISharedPreferences prefs = Android.App.Application.Context.GetSharedPreferences("BtLoader", FileCreationMode.Private);
-            return prefs.GetString(name, "").ToString();
+            return prefs.GetString(name, "");
         }
     }
 }
